@@ -73,6 +73,7 @@ namespace CALROZA.Pages
             // Ticks every 10 seconds, so once the timer runs each volume is read every 20 seconds.
             _timer.Interval = TimeSpan.FromSeconds(10);
             _timer.Tick += Timer_Tick;
+            _timer.Start();
         }
         public void setSpeakerVolume (int volume)
         {
