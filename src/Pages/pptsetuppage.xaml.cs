@@ -34,8 +34,8 @@ namespace CALROZA.Pages
         private int currentStep = 1;
         private int MaxStepsMic = 15;
         /// <summary>
-        /// Mic level. The slider keeps it between 1 and 15, a dial click stores a 0-based index
-        /// from 0 to 14, and setMicVolume accepts 0 to 15.
+        /// Mic level. The slider and a dial click keep it between 1 and 15, and setMicVolume
+        /// accepts 0 to 15.
         /// </summary>
         private int currentStepMic = 1;
         /// <summary>
@@ -209,21 +209,19 @@ namespace CALROZA.Pages
             double dy = p.Y - Center;
             double angle = Math.Atan2(dy, dx) * (180.0 / Math.PI);
             
-            if (angle < -135)
+            if (angle < -45)
                 angle += 360;
 
-            // Angles below -135 were folded up by 360, and adding 135 turns the range into 0 to
-            // 360 degrees, starting up-left of the centre and running clockwise.
-            angle += 135;
+            // Angles below -45 were folded up by 360, so the range runs from -45 to 315 degrees
+            // and the empty up-right quarter is split between the first and the last dot.
 
      
-            // Splits 270 degrees into five bands of 54 degrees. A click straight below the centre
-            // gives 90 + 135 = 225, and 225 / 54 = 4.17 truncates to level 4; a click straight to
-            // the right gives 135 / 54 = 2.5, which is level 2.
-            double stepAngle = 270.0 / MaxSteps;
-            // The cast truncates toward zero. Angles from 270 to 360 give 5 or 6 and the first
-            // band gives 0; the clamp below turns these into 5 and 1.
-            int step = (int)(angle / stepAngle);
+            // Picks the nearest dot, 67.5 degrees apart as DrawSteps places them: a click straight
+            // to the right gives level 1, straight below 90 / 67.5 = 1.33, which is level 2, and
+            // straight above 270 / 67.5 = 4, which is level 5.
+            double stepAngle = 270.0 / (MaxSteps - 1);
+            // Angles from -45 to 315 give 0 to 6; the clamp below turns these into 1 to 5.
+            int step = (int)Math.Round(angle / stepAngle) + 1;
 
             // Ensure step is within valid range (1 to MaxSteps)
             step = Math.Max(1, Math.Min(MaxSteps, step));
@@ -330,27 +328,26 @@ namespace CALROZA.Pages
             double dy = p.Y - Center;
             double angle = Math.Atan2(dy, dx) * (180.0 / Math.PI);
 
-            // Normalize angle to 0–360
-            if (angle < -135)
+            // Normalize angle to 90–450
+            if (angle < 90)
                 angle += 360;
 
-            // After the fold above and this shift, 0 means a click up-left of the centre (-135
-            // degrees on screen), and the value grows clockwise to 360.
-            angle += 135;
+            // After the fold above and this shift, 0 means a click on the first dot (135 degrees
+            // on screen, lower left), and the value grows clockwise; the empty gap straight below
+            // the centre is split between the first and the last dot.
+            angle -= 135;
 
             // Map angle to 0–14 (0-based index for indicators)
             double stepAngle = 270.0 / (MaxStepsMic-1);
-            // With bands of about 19.29 degrees, a click straight above the centre gives -90 + 135
-            // = 45, and 45 / 19.29 = 2.33 truncates to 2. A click straight below gives 225 / 19.29
-            // = 11.67, which is 11.
-            int step = (int)(angle / stepAngle);
+            // Picks the nearest dot, about 19.29 degrees apart: a click straight above the centre
+            // gives 270 - 135 = 135, and 135 / 19.29 = 7, the middle dot.
+            int step = (int)Math.Round(angle / stepAngle);
 
             // Ensure step is within valid range (0 to MaxStepsMic-1)
             step = Math.Max(0, Math.Min(MaxStepsMic - 1, step));  // 0-based index for indicators
 
-            // This path stores the 0-based index, unlike the slider, so currentStepMic can become
-            // 0 and is sent as 0; StepSliderMic is not moved.
-            currentStepMic = step;
+            // Dot index 0 to 14 is level 1 to 15, the slider's scale; StepSliderMic is not moved.
+            currentStepMic = step + 1;
 
             UpdateDialMicToDevice(currentStepMic);
             DrawStepsMic();

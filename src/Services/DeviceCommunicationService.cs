@@ -300,14 +300,14 @@ namespace CALROZA.Services
         public void ReadMicVolumeControlMode() => SendReadCommandVoid(0x07, "Mic Volume Control Mode");
 
         /// <summary>
-        /// Always returns -1; the real value arrives later through HandleDataReceived. The byte is
-        /// built by WriteDeviceSetting with DeviceCommands.CreateWriteCommand, whereas
-        /// InitializeDeviceSettingsAsync builds its reads with CreateReadCommand.
+        /// Always returns -1; the real value arrives later through HandleDataReceived. The read goes
+        /// out through ReadDeviceSettingAsync with DeviceCommands.CreateReadCommand, as in
+        /// InitializeDeviceSettingsAsync, and is not awaited.
         /// </summary>
         private int SendReadCommand(byte command, string settingName)
-        { WriteDeviceSetting(command, settingName); return -1; }
+        { _ = ReadDeviceSettingAsync(command, settingName); return -1; }
         private void SendReadCommandVoid(byte command, string settingName)
-        { WriteDeviceSetting(command, settingName); }
+        { _ = ReadDeviceSettingAsync(command, settingName); }
 
         // ========== 개별 쓰기 메서드 ========== 
         public void SetSpeakerVolume(int volume)

@@ -158,6 +158,7 @@ namespace CALROZA.Services
             foreach (string path in toRemove)
             {
                 DeviceModels.Remove(path);
+                _connectedDevices[path].close();
                 _connectedDevices.Remove(path);
             }
 
