@@ -1,5 +1,5 @@
 /*
- * Tests the headset's one-byte protocol helpers: reply splitting, report building and battery names.
+ * Tests the headset's one-byte protocol helpers: reply splitting and report building.
  */
 using CALROZA.Common;
 using Xunit;
@@ -23,17 +23,6 @@ namespace CALROZA.Tests
         {
             Assert.Equal(new byte[] { 0x01, 0x0C }, DeviceCommands.CreateReadCommand(0x0C));
             Assert.Equal(new byte[] { 0x01, 0x91 }, DeviceCommands.CreateWriteCommand(0x91));
-        }
-
-        [Theory]
-        [InlineData(0, "No Sync")]
-        [InlineData(1, "Low")]
-        [InlineData(2, "Med")]
-        [InlineData(3, "High")]
-        [InlineData(4, "Full")]
-        public void BatteryLevelNames(int level, string name)
-        {
-            Assert.Equal(name, DeviceCommands.GetBatteryLevelName(level));
         }
     }
 }

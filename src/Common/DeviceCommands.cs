@@ -57,21 +57,6 @@ namespace CALROZA.Common
             }
         }
 
-        /// <summary>
-        /// 배터리 레벨 이름: 0=No Sync, 1=Low, 2=Med, 3=High, 그 외=Full
-        /// </summary>
-        public static string GetBatteryLevelName(int level)
-        {
-            switch (level)
-            {
-                case 0: return "No Sync";
-                case 1: return "Low";
-                case 2: return "Med";
-                case 3: return "High";
-                default: return "Full";
-            }
-        }
-
         public static void LogCommand(string action, byte command, byte[] response)
         {
             string reply = response == null ? "" : $" → {BitConverter.ToString(response)}";

@@ -188,7 +188,6 @@ namespace CALROZA.Services
 
                     // ========== Battery Level (0~4: Level 0~4) ==========
                     case 0x0C:  // Battery Level
-                        string levelName = DeviceCommands.GetBatteryLevelName(value);
                         setupPage.setBatteryLevel(value);
                         break;
 

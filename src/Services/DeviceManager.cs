@@ -209,7 +209,6 @@ namespace CALROZA.Services
                 string devicePath = devices[i].devicePath;
                 string pid = devices[i].PID.ToString("X4");
                 string vid = devices[i].VID.ToString("X4");
-                string version = devices[i].versionNumber.ToString("X4");
 
                 //VID:2EA1, PID:0B00 or VID:390A, PID:0B00 인 기기에 대해서만 진행
 
