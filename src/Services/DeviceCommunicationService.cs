@@ -69,7 +69,7 @@ namespace CALROZA.Services
         private const int RETRY_COUNT = 2;             // 읽기 실패 시 재시도 횟수
         private const int RETRY_DELAY_MS = 200;        // 재시도 간 대기
         
-        // ========== Read 응답 추적 (A안: 응답 기반 enable/disable) ==========
+        // ========== Read 응답 추적 (응답 기반 enable/disable) ==========
         private readonly HashSet<byte> _receivedResponseTypes = new HashSet<byte>();
         /// <summary>
         /// Guards _receivedResponseTypes. The set is cleared on the thread running
@@ -421,7 +421,7 @@ namespace CALROZA.Services
         // ======== 초기화 ======== 
         /// <summary>
         /// 장치 초기 설정 읽기
-        /// 응답이 있으면 enable, timeout이면 disable (A안)
+        /// 응답이 있으면 enable, timeout이면 disable
         /// </summary>
         public async Task InitializeDeviceSettingsAsync(IProgress<string> progress = null, CancellationToken cancellationToken = default)
         {
@@ -479,7 +479,7 @@ namespace CALROZA.Services
                 await Task.Delay(READ_DELAY_MS, cancellationToken);
             }
 
-            // A안: 응답 수신 여부로 각 설정 항목 enable/disable 판단
+            // 응답 수신 여부로 각 설정 항목 enable/disable 판단
             EvaluateResponsesAndUpdateUI(settings);
         }
 

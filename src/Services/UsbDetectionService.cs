@@ -23,8 +23,8 @@ namespace CALROZA.Services
         /// A plain bool, set before the handlers run and cleared after them. A message of the same
         /// kind that arrives in between is dropped, not queued.
         /// </summary>
-        private bool _isDeviceAddedProcessing = false;      // Device Added 재진입 방지 (D200 유지)
-        private bool _isDeviceRemovedProcessing = false;    // Device Removed 재진입 방지 (B200 패턴)
+        private bool _isDeviceAddedProcessing = false;      // Device Added 재진입 방지
+        private bool _isDeviceRemovedProcessing = false;    // Device Removed 재진입 방지
         private const int USB_DELAY_MS = 450;  // USB 연결 안정화 대기 시간
 
         public event EventHandler DeviceAdded;
@@ -109,7 +109,7 @@ namespace CALROZA.Services
 
             _isDeviceAddedProcessing = true; // 재진입 방지
 
-            // D200: main 버전의 UI 스레드 패턴 유지
+            // UI 스레드에서 처리
             _dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
             {
                 // The sleep blocks the dispatcher thread for 450 ms before DeviceAdded fires, so
