@@ -89,7 +89,7 @@ namespace CALROZA.Services
             _isDeviceRemovedProcessing = true;
 
             // UI 스레드에서 처리
-            _dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
+            _dispatcher.Invoke(DispatcherPriority.Normal, () =>
             {
                 try
                 {
@@ -99,7 +99,7 @@ namespace CALROZA.Services
                 {
                     _isDeviceRemovedProcessing = false;
                 }
-            }));
+            });
         }
 
         private void HandleDeviceArrival()
@@ -110,7 +110,7 @@ namespace CALROZA.Services
             _isDeviceAddedProcessing = true; // 재진입 방지
 
             // UI 스레드에서 처리
-            _dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
+            _dispatcher.Invoke(DispatcherPriority.Normal, () =>
             {
                 // The sleep blocks the dispatcher thread for 450 ms before DeviceAdded fires, so
                 // no other dispatcher work runs meanwhile.
@@ -125,7 +125,7 @@ namespace CALROZA.Services
                 {
                     _isDeviceAddedProcessing = false;
                 }
-            }));
+            });
         }
 
         protected virtual void OnDeviceAdded(EventArgs e) => DeviceAdded?.Invoke(this, e);
