@@ -78,7 +78,7 @@ namespace CALROZA.Pages
         public void setSpeakerVolume (int volume)
         {
             // Levels outside 0 to 5 are dropped without touching the device or the UI.
-            if (volume < 0 || volume > 5)
+            if (volume < 0 || volume > MaxSteps)
                 return;
 
             currentStep = volume;
@@ -96,7 +96,7 @@ namespace CALROZA.Pages
         public void setMicVolume(int volume)
         {
             // Levels outside 0 to 15 are dropped without touching the device or the UI.
-            if (volume < 0 || volume > 15)
+            if (volume < 0 || volume > MaxStepsMic)
                 return;
 
             currentStepMic = volume;
@@ -241,7 +241,7 @@ namespace CALROZA.Pages
 
             // The slider snaps to whole ticks from 1 to 5. The cast drops any fraction and the
             // clamp bounds the result to 1–5.
-            currentStep = Math.Max(1, Math.Min(5, (int)e.NewValue));
+            currentStep = Math.Max(1, Math.Min(MaxSteps, (int)e.NewValue));
   
             // Every slider change is sent to the device, including the one caused by
             // setSpeakerVolume.
@@ -312,7 +312,7 @@ namespace CALROZA.Pages
         
             // Truncates and clamps the slider value to 1–15. UpdateDialMic below then writes this
             // level into the count label, so the label ends up showing the level.
-            currentStepMic = Math.Max(1, Math.Min(15, (int)e.NewValue));
+            currentStepMic = Math.Max(1, Math.Min(MaxStepsMic, (int)e.NewValue));
 
             UpdateDialMicToDevice(currentStepMic);
             DrawStepsMic();
